@@ -36,19 +36,9 @@ namespace Ims
             {
                 while (listener.IsListening)
                 {
-                    try
-                    {
-                        Answer(listener.GetContext());
-                    }
-                    catch (HttpListenerException) { }
-                    catch (ObjectDisposedException) { }
+                    Answer(listener.GetContext());
                 }
             }) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            listener.Close();
         }
 
         // Answer
