@@ -219,7 +219,7 @@ namespace LabelRe_Printer
             try
             {
                 // Close
-                label.Close(SaveOptions.DoNotSaveChanges);
+                label?.Close(SaveOptions.DoNotSaveChanges);
                 engine.Stop();
             }
             catch { }
