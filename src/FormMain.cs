@@ -35,13 +35,13 @@ namespace LabelRe_Printer
         }
 
         // GET - GetInfo
-        private async Task<string[]> GetInfo(string key)
+        private async Task<string[]> GetInfo(string url)
         {
             string status;
             string res;
             using (HttpClient client = new HttpClient())
             {
-                HttpResponseMessage response = await client.GetAsync(key);
+                HttpResponseMessage response = await client.GetAsync(url);
                 status = response.StatusCode.ToString();
                 res = await response.Content.ReadAsStringAsync();
             }
