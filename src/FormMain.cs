@@ -195,7 +195,7 @@ namespace LabelRe_Printer
                 {
                     DataInput += arg.KeyChar.ToString();
                 }
-                if (arg.KeyChar == 13)
+                if (arg.KeyChar == (char)Keys.Enter)
                 {
                     // Enter ends a scan. The code is upper-cased, and it is used only when it has
                     // at least 10 characters; shorter input is discarded.
